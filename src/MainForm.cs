@@ -794,7 +794,7 @@ namespace TorraTo.ROWebLogin
 
 			// window状態をappConfigから取得
 			this.Location = this.appConfig.MainFormLocaiton;
-			this.Size = this.appConfig.MainFormSize;
+			this.Size = new Size(Math.Max(this.appConfig.MainFormSize.Width, this.MinimumSize.Width), Math.Max(this.appConfig.MainFormSize.Height, this.MinimumSize.Height));
 
 			// Urdr対応をチェックボックスに設定
 			this.urdrCheckBox.Checked = this.appConfig.IsUrdrWorld;
