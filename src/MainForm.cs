@@ -117,7 +117,10 @@ namespace TorraTo.ROWebLogin
 		/// <summary>
 		/// アプリケーションの設定情報。
 		/// </summary>
-		private AppConfigData appConfig;
+		/// <remarks>
+		/// Mono scales the form inside InitializeComponent, before Load; the size handlers then write here.
+		/// </remarks>
+		private AppConfigData appConfig = new AppConfigData();
 		/// <summary>
 		/// Web通信処理オブジェクト。
 		/// </summary>
@@ -471,6 +474,8 @@ namespace TorraTo.ROWebLogin
 		private void SetAccountDataToControls()
 		{
 			this.gunghoIdComboBox.DataSource = null;
+			// A new BindingContext, so Mono does not keep the list's old count after a removal.
+			this.gunghoIdComboBox.BindingContext = new BindingContext();
 			this.gunghoIdComboBox.DataSource = this.appConfig.GunghoAccounts;
 			this.gunghoIdComboBox.DisplayMember = "Id";
 			this.gunghoIdComboBox.ValueMember = "Id";
@@ -782,7 +787,8 @@ namespace TorraTo.ROWebLogin
 			{
 				// パスワード要求中止
 				this.isAbnormalTerminate = true;
-				this.Close( );
+				// Closed once Load has returned: under Mono, a Close inside Load leaves Application.Run waiting.
+				this.BeginInvoke(new MethodInvoker(this.Close));
 				return;
 			}
 			catch
@@ -911,7 +917,8 @@ namespace TorraTo.ROWebLogin
 			}
 			else
 			{
-				if( this.Visible == false )
+				// Only a window already shown comes back; Mono resizes the form in its constructor.
+				if( this.Visible == false && this.IsHandleCreated == true )
 				{
 					this.Visible = true;
 				}
