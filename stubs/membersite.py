@@ -25,13 +25,15 @@ from urllib.parse import parse_qs, urlsplit
 ACCOUNTS = json.load(open(os.path.join(os.path.dirname(os.path.abspath(__file__)), "membersite.json"), encoding="utf-8"))
 IVR_CALL_SECONDS = 3
 lock = threading.Lock()
+print_lock = threading.Lock()
 sessions = {}      # SID -> {"id", "state": "pending" | "ok", "code", "call_done"}
 saved_auth = set()  # authstate cookies given with SaveAuthState: no captcha again for them
 otp_codes = {}
 
 
 def say(line):
-    print(line, flush=True)
+    with print_lock:
+        print(line, flush=True)
 
 
 def digits(n):

@@ -1,7 +1,8 @@
 /*
  * Stand-in for user32 (Windows only): the three functions MainForm's client monitor calls, over
  * Xlib, built as libuser32.so and found by Mono through LD_LIBRARY_PATH. Top-level windows are the
- * children of the root window; their X name is the window text.
+ * children of the root window, or under a window manager's frame the window inside it that has
+ * WM_STATE; their X name is the window text.
  */
 #include <string.h>
 #include <X11/Xlib.h>
@@ -25,15 +26,40 @@ static Display *Connection(void)
 	return dpy;
 }
 
+/* The window in w's tree that a window manager keeps WM_STATE on, or 0. */
+static Window ClientWindow(Window w)
+{
+	Atom type = None;
+	int format;
+	unsigned long count, after;
+	unsigned char *data = NULL;
+	Window root, parent, *children, found = 0;
+	unsigned int n, i;
+	XGetWindowProperty(dpy, w, XInternAtom(dpy, "WM_STATE", False), 0, 0, False, AnyPropertyType, &type, &format, &count, &after, &data);
+	if (data)
+		XFree(data);
+	if (type != None)
+		return w;
+	if (!XQueryTree(dpy, w, &root, &parent, &children, &n))
+		return 0;
+	for (i = 0; i < n && !found; i++)
+		found = ClientWindow(children[i]);
+	if (children)
+		XFree(children);
+	return found;
+}
+
 int EnumWindows(EnumerateWindowsCallback callback, int lParam)
 {
 	Window root, parent, *children;
 	unsigned int count, i;
 	if (!Connection() || !XQueryTree(dpy, DefaultRootWindow(dpy), &root, &parent, &children, &count))
 		return 0;
-	for (i = 0; i < count; i++)
-		if (!callback(children[i], lParam))
+	for (i = 0; i < count; i++) {
+		Window client = ClientWindow(children[i]);
+		if (!callback(client ? client : children[i], lParam))
 			break;
+	}
 	if (children)
 		XFree(children);
 	return 1;
