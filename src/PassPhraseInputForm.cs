@@ -6,95 +6,24 @@ namespace TorraTo.ROWebLogin
 	/// <summary>
 	/// 設定ファイル暗号化のパスフレーズを入力するFormオブジェクトです
 	/// </summary>
-	public class PassPhraseInputForm : Form
+	public class PassPhraseInputForm : TextInputForm
 	{
-		private System.Windows.Forms.Label messageLabel;
-		private System.Windows.Forms.TextBox passPhraseTextBox;
-		private System.Windows.Forms.Button okButton;
-		private System.Windows.Forms.Button cancelButton;
-
 		/// <summary>
 		/// パスフレーズを入力するFormオブジェクトを初期化します
 		/// </summary>
 		public PassPhraseInputForm()
+			: base("ROWebLogin パスフレーズ", "設定ファイルのパスフレーズを入力してください", true)
 		{
-			this.InitializeComponent();
+			// 表示位置は呼び出し元がLocationで指定する
+			this.StartPosition = FormStartPosition.Manual;
 		}
-
-		#region Windows フォーム デザイナで生成されたコード
-
-		private void InitializeComponent()
-		{
-			this.messageLabel = new System.Windows.Forms.Label();
-			this.passPhraseTextBox = new System.Windows.Forms.TextBox();
-			this.okButton = new System.Windows.Forms.Button();
-			this.cancelButton = new System.Windows.Forms.Button();
-			this.SuspendLayout();
-			// 
-			// messageLabel
-			// 
-			this.messageLabel.AutoSize = true;
-			this.messageLabel.Location = new System.Drawing.Point(12, 12);
-			this.messageLabel.Name = "messageLabel";
-			this.messageLabel.Text = "設定ファイルのパスフレーズを入力してください";
-			// 
-			// passPhraseTextBox
-			// 
-			this.passPhraseTextBox.Location = new System.Drawing.Point(14, 34);
-			this.passPhraseTextBox.Name = "passPhraseTextBox";
-			this.passPhraseTextBox.PasswordChar = '*';
-			this.passPhraseTextBox.Size = new System.Drawing.Size(236, 19);
-			this.passPhraseTextBox.TabIndex = 0;
-			// 
-			// okButton
-			// 
-			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.okButton.Location = new System.Drawing.Point(94, 64);
-			this.okButton.Name = "okButton";
-			this.okButton.Size = new System.Drawing.Size(75, 23);
-			this.okButton.TabIndex = 1;
-			this.okButton.Text = "OK";
-			this.okButton.UseVisualStyleBackColor = true;
-			// 
-			// cancelButton
-			// 
-			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.cancelButton.Location = new System.Drawing.Point(175, 64);
-			this.cancelButton.Name = "cancelButton";
-			this.cancelButton.Size = new System.Drawing.Size(75, 23);
-			this.cancelButton.TabIndex = 2;
-			this.cancelButton.Text = "終了";
-			this.cancelButton.UseVisualStyleBackColor = true;
-			// 
-			// PassPhraseInputForm
-			// 
-			this.AcceptButton = this.okButton;
-			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.CancelButton = this.cancelButton;
-			this.ClientSize = new System.Drawing.Size(264, 99);
-			this.Controls.Add(this.messageLabel);
-			this.Controls.Add(this.passPhraseTextBox);
-			this.Controls.Add(this.okButton);
-			this.Controls.Add(this.cancelButton);
-			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-			this.MaximizeBox = false;
-			this.MinimizeBox = false;
-			this.Name = "PassPhraseInputForm";
-			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
-			this.Text = "ROWebLogin パスフレーズ";
-			this.ResumeLayout(false);
-			this.PerformLayout();
-		}
-
-		#endregion
 
 		/// <summary>
 		/// 入力されたパスフレーズを取得します
 		/// </summary>
 		public string PassPhrase
 		{
-			get { return this.passPhraseTextBox.Text; }
+			get { return this.InputText; }
 		}
 	}
 }

@@ -136,8 +136,8 @@ namespace TorraTo.ROWebLogin.Tests
 
 			Ui.Answer<PassPhraseInputForm>(DialogResult.OK, f =>
 			{
-				Ui.Get<TextBox>(f, "passPhraseTextBox").Text = "wrong";
-				Ui.Answer<PassPhraseInputForm>(DialogResult.OK, g => Ui.Get<TextBox>(g, "passPhraseTextBox").Text = "secret");
+				Ui.Get<TextBox>(f, "inputTextBox").Text = "wrong";
+				Ui.Answer<PassPhraseInputForm>(DialogResult.OK, g => Ui.Get<TextBox>(g, "inputTextBox").Text = "secret");
 			});
 			using( MainForm form = new MainForm() )
 			{
@@ -288,7 +288,7 @@ namespace TorraTo.ROWebLogin.Tests
 			{
 				int mark = this.site.Mark;
 				Button logout = Ui.Get<Button>(form, "logoutButton");
-				Ui.Answer<IDLockAuthCodeInputForm>(DialogResult.OK, f => Ui.Get<TextBox>(f, "authCodeTextBox").Text = this.site.Printed("[mail to lockuser]", mark));
+				Ui.Answer<IDLockAuthCodeInputForm>(DialogResult.OK, f => Ui.Get<TextBox>(f, "inputTextBox").Text = this.site.Printed("[mail to lockuser]", mark));
 				Login(form, "lockuser");
 				Assert.True(logout.Enabled);
 				Ui.Click(form, "logoutButton");
@@ -301,7 +301,7 @@ namespace TorraTo.ROWebLogin.Tests
 				Assert.Matches("^([0-9]{4})=\\1$", calling);
 				Assert.Empty(Application.OpenForms.OfType<IVRAuthCallingForm>());
 
-				Ui.Answer<OtpInputForm>(DialogResult.OK, f => Ui.Get<TextBox>(f, "otpTextBox").Text = this.site.Printed("[OTP token otpuser]"));
+				Ui.Answer<OtpInputForm>(DialogResult.OK, f => Ui.Get<TextBox>(f, "inputTextBox").Text = this.site.Printed("[OTP token otpuser]"));
 				Login(form, "otpuser");
 				Ui.Answer<ImageAuthInputForm>(DialogResult.OK, f => Ui.Get<TextBox>(f, "captchaTextBox").Text = f.CaptchaImage.Width + this.site.Printed("[captcha for captchauser]", mark));
 				Ui.Answer<Form>(DialogResult.OK, null, "MessageBoxForm");

@@ -92,7 +92,10 @@ namespace TorraTo.ROWebLogin.Tests
 	{
 		public static T Get<T>(object owner, string name)
 		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+			Type type = owner.GetType();
+			while( type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null )
+				type = type.BaseType;
+			return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
 		public static void WaitUntil(Func<bool> done, int seconds = 30)
