@@ -71,7 +71,7 @@ namespace TorraTo.ROWebLogin.Tests
 
 		private static string FindStubs()
 		{
-			for( string dir = AppDomain.CurrentDomain.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir) )
+			for( string dir = Path.GetDirectoryName(typeof(MemberSite).Assembly.Location); dir != null; dir = Path.GetDirectoryName(dir) )
 			{
 				if( File.Exists(Path.Combine(dir, "stubs", "membersite.py")) )
 					return Path.Combine(dir, "stubs");
