@@ -787,8 +787,7 @@ namespace TorraTo.ROWebLogin
 			{
 				// パスワード要求中止
 				this.isAbnormalTerminate = true;
-				// Closed once Load has returned: under Mono, a Close inside Load leaves Application.Run waiting.
-				this.BeginInvoke(new MethodInvoker(this.Close));
+				this.Close( );
 				return;
 			}
 			catch
