@@ -47,13 +47,13 @@ namespace TorraTo.ROWebLogin
 			// 
 			this.inputTextBox.Location = new System.Drawing.Point(14, 34);
 			this.inputTextBox.Name = "inputTextBox";
-			this.inputTextBox.Size = new System.Drawing.Size(236, 19);
+			this.inputTextBox.Size = new System.Drawing.Size(316, 19);
 			this.inputTextBox.TabIndex = 0;
 			// 
 			// okButton
 			// 
 			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.okButton.Location = new System.Drawing.Point(94, 64);
+			this.okButton.Location = new System.Drawing.Point(174, 64);
 			this.okButton.Name = "okButton";
 			this.okButton.Size = new System.Drawing.Size(75, 23);
 			this.okButton.TabIndex = 1;
@@ -63,7 +63,7 @@ namespace TorraTo.ROWebLogin
 			// cancelButton
 			// 
 			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.cancelButton.Location = new System.Drawing.Point(175, 64);
+			this.cancelButton.Location = new System.Drawing.Point(255, 64);
 			this.cancelButton.Name = "cancelButton";
 			this.cancelButton.Size = new System.Drawing.Size(75, 23);
 			this.cancelButton.TabIndex = 2;
@@ -76,7 +76,7 @@ namespace TorraTo.ROWebLogin
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.CancelButton = this.cancelButton;
-			this.ClientSize = new System.Drawing.Size(264, 99);
+			this.ClientSize = new System.Drawing.Size(344, 99);
 			this.Controls.Add(this.messageLabel);
 			this.Controls.Add(this.inputTextBox);
 			this.Controls.Add(this.okButton);
