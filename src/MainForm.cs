@@ -702,7 +702,8 @@ namespace TorraTo.ROWebLogin
 					enterPassForm.Id = workerArgs.TargetGunghoAccount.Id;
 					enterPassForm.Password = "";
 					enterPassForm.IsOtpEnable = workerArgs.TargetGunghoAccount.IsOtpEnable;
-					if( enterPassForm.ShowDialog() != DialogResult.OK )
+					// ダイアログ表示中にトレイメニューから別のログインが始まっていれば何もしない
+					if( enterPassForm.ShowDialog() != DialogResult.OK || this.loginWorker.IsBusy == true )
 					{
 						// Cancelling the password dialog returns before any control is disabled,
 						// so the form stays usable and no worker starts.
@@ -1441,7 +1442,8 @@ namespace TorraTo.ROWebLogin
 				return;
 			}
 
-			if( clickMenuItem.Tag == null )
+			// ログイン処理の実行中は何もしない
+			if( clickMenuItem.Tag == null || this.loginWorker.IsBusy == true )
 			{
 				return;
 			}

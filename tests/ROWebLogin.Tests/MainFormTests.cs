@@ -271,7 +271,20 @@ namespace TorraTo.ROWebLogin.Tests
 				ToolStripMenuItem login = (ToolStripMenuItem)menu.Items[ 0 ];
 				Assert.Equal("roplayer1 ()", login.DropDownItems[ 0 ].Text);
 				login.DropDownItems[ 0 ].PerformClick();
+				login.DropDownItems[ 0 ].PerformClick();
 				Assert.Equal("-u:roplayer1", Machine.Client("Ragnarok")[ 1 ]);
+
+				// A second login from the tray while the first one's password dialog is open.
+				Ui.Get<AppConfigData>(form, "appConfig").GunghoAccounts[ 0 ].Password = null;
+				Ui.Answer<AddIdForm>(DialogResult.None, f =>
+				{
+					f.Password = "plainpass";
+					f.DialogResult = DialogResult.OK;
+					Ui.Answer<AddIdForm>(DialogResult.OK, g => g.Password = "plainpass");
+					login.DropDownItems[ 0 ].PerformClick();
+				});
+				login.DropDownItems[ 0 ].PerformClick();
+				Ui.WaitUntil(() => Ui.Get<BackgroundWorker>(form, "loginWorker").IsBusy == false);
 
 				MethodInfo itemClicked = typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic);
 				itemClicked.Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(menu.Items[ 2 ]) });
