@@ -166,9 +166,9 @@ namespace TorraTo.ROWebLogin
 			{
 				// Disposing the CryptoStream writes the final padded block; it must close before
 				// the FileStream or the file loses its last bytes.
-				using (CryptoStream outfStream = new CryptoStream(stream, encryptor, CryptoStreamMode.Write))
+				using (CryptoStream outStream = new CryptoStream(stream, encryptor, CryptoStreamMode.Write))
 				{
-					this.XmlSerialize(outfStream);
+					this.XmlSerialize(outStream);
 				}
 			}
 		}
