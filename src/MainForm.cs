@@ -610,7 +610,7 @@ namespace TorraTo.ROWebLogin
 					new ProcessStartInfo();
 				info.FileName = command;
 				info.WorkingDirectory = dir;
-				info.Arguments = args.ToString();
+				info.Arguments = args;
 				// The runas verb is used only when auto-admin is configured, the OS major version
 				// is 6 or higher, and the process is not already an administrator.
 				if( this.appConfig.IsAutoAdminExec == true &&
