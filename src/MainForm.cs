@@ -1063,14 +1063,14 @@ namespace TorraTo.ROWebLogin
 			{
 				this.loginButton.Text = "ログイン";
 				AttractionAccountData attractionAccount = (AttractionAccountData)this.attractionIdListBox.SelectedItem;
-				string expiryData = attractionAccount.ExpiryDateString;
-				if( string.IsNullOrEmpty(expiryData) == false )
+				string expiryDateString = attractionAccount.ExpiryDateString;
+				if( string.IsNullOrEmpty(expiryDateString) == false )
 				{
 					// "利用期限 ： 2009/04/14 17:34:24(JST)   "
 					// ↓
 					// "2009/04/14 17:34:24"
 					Regex re = new Regex("^利用期限 ： (.+)\\(.+\\)");
-					Match match = re.Match(expiryData);
+					Match match = re.Match(expiryDateString);
 					if(match.Success == true)
 					{
 						this.expiryDateLabel.Text = match.Groups[ 1 ].Value;
@@ -1078,7 +1078,7 @@ namespace TorraTo.ROWebLogin
 					else
 					{
 						// If the text does not match the expected format, it is shown unchanged.
-						this.expiryDateLabel.Text = expiryData;
+						this.expiryDateLabel.Text = expiryDateString;
 					}
 				}
 			}
